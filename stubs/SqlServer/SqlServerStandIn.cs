@@ -127,7 +127,7 @@ namespace SqlServer
                 text = Regex.Replace(text, @"\bwith\s*\(\s*nolock\s*\)", "", RegexOptions.IgnoreCase);
                 text = Regex.Replace(text, @"\bisnull\s*\(", "ifnull(", RegexOptions.IgnoreCase);
                 text = Regex.Replace(text, @"\bconvert\s*\(\s*varchar\s*,\s*([^()]*?)\s*\)", "CAST($1 AS TEXT)", RegexOptions.IgnoreCase);
-                text = Regex.Replace(text, @"(?<=(AS TEXT\)|\u0002)\s*)\+|\+(?=\s*(CAST\(|\u0001))", "||");
+                text = Regex.Replace(text, @"(?<=AS TEXT\)\s*)\+|\+(?=\s*(CAST\(|\u0001))", "||");
                 text = Regex.Replace(text, @"\b(\d+)([A-Za-z])", "$1 $2");
                 text = Regex.Replace(text, @"\s*\bidentity\s*\(\s*1\s*,\s*1\s*\)", "", RegexOptions.IgnoreCase);
                 Match top = Regex.Match(text, @"\btop\s*\(\s*(\d+)\s*\)", RegexOptions.IgnoreCase);

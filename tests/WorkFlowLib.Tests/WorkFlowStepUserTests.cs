@@ -137,6 +137,7 @@ namespace WorkFlowLib.Tests
         {
             Run("INSERT INTO WF_StepUser (FlowID, StepID, UserID) VALUES (1, 2, 1), (1, 2, 2), (1, 3, 1), (1, 3, 2), (1, 3, 4)");
 
+            stepUser.find("1", "3");
             Assert.Equal(100, stepUser.DeleteUser(1, 2, 1).Code);
             Assert.Equal("2;;", StepUsers("StepID = 2"));
             Assert.Equal(100, stepUser.DeleteUserByID("3,5").Code);
