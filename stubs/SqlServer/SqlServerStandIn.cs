@@ -1,6 +1,7 @@
 // Stand-in for SQL Server: no SQL Server runs on these machines, so this provider hands the T-SQL that
 // COSystemLib and WorkFlowLib send on to SQLite (Microsoft.Data.Sqlite), rewriting only the forms they use.
 // The connection string is a SQLite one, e.g. "Data Source=work.db".
+using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
@@ -109,7 +110,7 @@ namespace SqlServer
                 int depth = 0;
                 for (Match t = BlockWord.Match(text, word.Index + word.Length); t.Success; t = t.NextMatch())
                 {
-                    depth += string.Equals(t.Value, "END", System.StringComparison.OrdinalIgnoreCase) ? -1 : 1;
+                    depth += string.Equals(t.Value, "END", StringComparison.OrdinalIgnoreCase) ? -1 : 1;
                     if (depth < 0)
                     {
                         body = text.Substring(word.Index + word.Length, t.Index - word.Index - word.Length);
