@@ -26,7 +26,7 @@ namespace WorkFlowLib.Tests
             foreach (string sql in File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Schema.sql")).Split(';'))
             {
                 if (sql.Trim() != "")
-                    DataSource.Execute(sql, null);
+                    Run(sql);
             }
             Run("INSERT INTO System_Users (UserID, UserName, UserStatus, IsDifficulty, Business, DepartmentID) VALUES " +
                 "(1, '张三', 1, 0, 7, 1), (2, '李四', 1, 0, 0, 1), (3, '王五', 2, 0, 0, 2), (4, '赵六', 1, 0, 0, 2)");
