@@ -367,7 +367,7 @@ namespace WorkFlowLib
         {
             int i;
             int retInt = 0;
-            string retStr = string.Empty;
+            string strSQL = string.Empty;
 
             flowID = ToIdText(flowID);
             stepID = ToIdText(stepID);
@@ -379,9 +379,9 @@ namespace WorkFlowLib
 
             for (i = 0; i < userList.Count; i++)
             {
-                retStr = "insert into WF_StepUser (flowID,stepID,userID,userType,CreateUserID) values('{0}','{1}','{2}','{3}','{4}')";
-                retStr = string.Format(retStr, flowID, stepID, Convert.ToString(userList[i]).Replace("'", "''"), Convert.ToString(userTypeList[i]).Replace("'", "''"), SystemUsers.UserID);
-                DataSource.Execute(retStr, null);
+                strSQL = "insert into WF_StepUser (flowID,stepID,userID,userType,CreateUserID) values('{0}','{1}','{2}','{3}','{4}')";
+                strSQL = string.Format(strSQL, flowID, stepID, Convert.ToString(userList[i]).Replace("'", "''"), Convert.ToString(userTypeList[i]).Replace("'", "''"), SystemUsers.UserID);
+                DataSource.Execute(strSQL, null);
                 retInt++;
             }
 
