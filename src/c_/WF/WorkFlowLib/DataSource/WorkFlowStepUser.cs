@@ -136,10 +136,8 @@ namespace WorkFlowLib
             SystemParamValue objSystemParamValue = new SystemParamValue();
             string FlowUserToUserDepartment = objSystemParamValue.getParamValue("60203006", "12");
 
-            long DepartmentID = SystemUsers.DepartmentID;
-
             if (FlowUserToUserDepartment == "1")
-                strAddParam = " and b.DepartmentID=" + DepartmentID;
+                strAddParam = " and b.DepartmentID=" + SystemUsers.DepartmentID;
 
 
             DataTable dt1 = new DataTable();
